@@ -165,8 +165,8 @@ namespace Pavement.Core
                         (kns.Length > 0 ? " (допустимые: " + string.Join("; ", kns.Select(l => l.ToString("0.00"))) + ")" : "")
                         + " — задайте Кпр вручную.");
                 result.Kn = kn;
-                result.KprElastic = input.KprElastic ?? strength.Value.KprElastic;
-                result.KprShear = input.KprShear ?? strength.Value.KprShear;
+                result.KprElastic = input.KprElastic ?? strength.Value.Elastic;
+                result.KprShear = input.KprShear ?? strength.Value.Shear;
             }
             else
             {
@@ -176,8 +176,8 @@ namespace Pavement.Core
                         "» таблица 5 не даёт коэффициентов надёжности и прочности — задайте их вручную (ГОСТ Р 58818).");
 
                 result.Kn = input.Kn ?? strength.Value.Kn;
-                result.KprElastic = input.KprElastic ?? strength.Value.KprE;
-                result.KprShear = input.KprShear ?? strength.Value.KprS;
+                result.KprElastic = input.KprElastic ?? strength.Value.Elastic;
+                result.KprShear = input.KprShear ?? strength.Value.Shear;
             }
             // T follows the final Kn, whether it came from the table or from the input.
             result.T = Norms.NormalDeviation(result.Kn);

@@ -62,7 +62,7 @@ namespace Pavement.Core
         /// Нормативные коэффициенты прочности по типу одежды и категории.
         /// Возвращает (Eу, Eсд, Eн) или null, если сочетание не задано.
         /// </summary>
-        public static (double Eу, double Eсд, double Eн)? Strength(PavementType type, RoadCategory cat)
+        public static (double Elastic, double Shear, double Kn)? Strength(PavementType type, RoadCategory cat)
         {
             switch (type)
             {

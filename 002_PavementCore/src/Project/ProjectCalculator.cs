@@ -330,7 +330,7 @@ namespace Pavement.Core.Project
                         l.K2 = a.K2;
                         // An explicit course wins. Otherwise the lowest check comes first, so a
                         // single asphalt layer on top counts as the lower course.
-                        l.Course = pl.Course ?? (lowestAsphalt ? AsphaltCourse.Lower : index == 0 ? AsphaltCourse.Surface : AsphaltCourse.Intermediate);
+                        l.Course = pl.Course ?? (lowestAsphalt ? AsphaltCourse.Lower : index == 0 ? AsphaltCourse.Top : AsphaltCourse.Intermediate);
                         break;
                     }
                     // The base counts as bound when it is a catalogue material of bound kind, or a
@@ -350,7 +350,7 @@ namespace Pavement.Core.Project
                     l.M = a.M;
                     l.Alpha = a.Alpha;
                     l.Gamma = a.Gamma;
-                    l.Course = pl.Course ?? (lowestAsphalt ? AsphaltCourse.Lower : index == 0 ? AsphaltCourse.Surface : AsphaltCourse.Intermediate);
+                    l.Course = pl.Course ?? (lowestAsphalt ? AsphaltCourse.Lower : index == 0 ? AsphaltCourse.Top : AsphaltCourse.Intermediate);
                     break;
                 case LayerSource.Material:
                     var m = MaterialCatalog.Find(pl.CatalogId);

@@ -26,7 +26,7 @@ namespace Pavement.Core.Catalog
             => new Row { Base = b, Mix = mix, Binder = bin, E = e, E0 = e0, R = r, M = m, AlphaII = a2, AlphaIII = a3 };
 
         /// <summary>Набор вяжущих для пары «тип × слой» — для выпадающего списка формы.</summary>
-        public static IEnumerable<Binder> Binders(AsphaltMix mix, bool asBase) =>
+        public static IEnumerable<Binder> Binders(AsphaltMix mix, bool asBase = false) =>
             Rows.Where(r => r.Mix == mix && r.Base == asBase).Select(r => r.Binder);
 
         /// <summary>

@@ -26,24 +26,24 @@ internal static class PavementService
         Category = RoadCategory.IV,                                   // дорога IV категории
         Type = PavementType.Capital,
         Zone = 2, Subzone = 2, MoistureScheme = 1,
-        ZFreezeAverage = 1.0, HeavingGroup = HeavingGroup.Two, LAllowed = 6.0, Drying = true,
+        ZFreezeAverage = 1.0, HeavingGroup = HeavingGroup.II, LAllowed = 6.0, Drying = true,
         DrainSand = DrainSand.Medium, Kf = 3.0,
         Width = 6.0, PathLength = 4.0,
-        LoadGroup = Core.Project.LoadGroup.A,
-        Vehicles = Core.Catalog.VehicleCatalog.DefaultMix(Standard.GOST, Core.Project.LoadGroup.A),
+        LoadGroup = Core.Project.LoadGroup.A115,
+        Vehicles = Core.Catalog.VehicleCatalog.DefaultMix(Standard.Gost, Core.Project.LoadGroup.A115),
         LastYear = false, Lanes = 2, Q = 1.04, Tsl = 12, Trdg = 125,
         Layers =
         {
             new ProjectLayer { Name = "Асфальтобетон", H = 5, Source = LayerSource.Asphalt,
-                               Mix = AsphaltMix.Type2, Binder = Binder.BND70_100 },
+                               Mix = AsphaltMix.Dense, Binder = Binder.Bnd70_100 },
             new ProjectLayer { Name = "Асфальтобетон основания", H = 8, Source = LayerSource.Asphalt,
-                               Mix = AsphaltMix.Type2, Binder = Binder.BND70_100 },
+                               Mix = AsphaltMix.Dense, Binder = Binder.Bnd70_100 },
             new ProjectLayer { Name = "Щебень фракции 31,5–63 мм по способу заклинки", H = 40,
-                               Source = LayerSource.Granular, CatalogId = "macadam-stone" },
+                               Source = LayerSource.Material, CatalogId = "macadam-stone" },
             new ProjectLayer { Name = "Песок средний", H = 40,
-                               Source = LayerSource.DrainOther, CatalogId = "s33063-medium" },
+                               Source = LayerSource.Granular, CatalogId = "s33063-medium" },
         },
-        Subgrade = new ProjectSubgrade { Soil = SoilKind.SandyLoam, Compaction = 0.98 },
+        Subgrade = new ProjectSubgrade { Soil = SoilKind.LightSandyLoam, Compaction = 0.98 },
     };
 
     public static void WriteReport(ProjectResult result, string path) => DocxReport.Write(result, path);

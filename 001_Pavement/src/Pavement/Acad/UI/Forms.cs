@@ -227,8 +227,8 @@ namespace Pavement.Acad.UI
         /// <summary>
         /// Returns the section itself so that rows can be chained.
         /// </summary>
-        public ResultSection Row(string label, string value, bool? ok = null, bool strong = false)
-        { Rows.Add(new ResultRow { Label = label, Value = value, Ok = ok, Strong = strong }); return this; }
+        public ResultSection Row(string label, string value, bool? ok = null, bool bold = false)
+        { Rows.Add(new ResultRow { Label = label, Value = value, Ok = ok, Strong = bold }); return this; }
         public bool HasNotes => Notes.Count > 0;
     }
 }

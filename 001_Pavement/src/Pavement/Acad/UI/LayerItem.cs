@@ -48,13 +48,13 @@ namespace Pavement.Acad.UI
             {
                 if (!Layer.E.HasValue) miss.Add("модуль упругости E");
                 if (!Layer.Gamma.HasValue) miss.Add("удельный вес γ");
-                if (Layer.Kind == LayerKind.BoundAsphalt)
+                if (Layer.Kind == LayerKind.Asphalt)
                 {
                     if (!Layer.R0.HasValue) miss.Add("Rизг (R0)");
                     if (!Layer.M.HasValue) miss.Add("показатель m");
                     if (!Layer.Alpha.HasValue) miss.Add("коэффициент α");
                 }
-                if (Layer.Kind == LayerKind.Soil)
+                if (Layer.Kind == LayerKind.Granular)
                 {
                     if (!Layer.C.HasValue) miss.Add("сцепление cN");
                     if (!Layer.Phi.HasValue) miss.Add("угол трения φN");
@@ -140,7 +140,7 @@ namespace Pavement.Acad.UI
         /// This is re-evaluated on every read. Bindings only see a new standard when
         /// OnStandardChanged raises the dependent names.
         /// </summary>
-        public bool IsOdn => _std() == Standard.Odn218_2003;
+        public bool IsOdn => _std() == Standard.Odn218046;
         public bool IsAsphalt => Layer.Source == LayerSource.Asphalt;
         public bool IsAsphaltGost => IsAsphalt && !IsOdn;
         public bool IsAsphaltOdn => IsAsphalt && IsOdn;
@@ -155,8 +155,8 @@ namespace Pavement.Acad.UI
         public bool IsMaterial => Layer.Source == LayerSource.Material;
         public bool IsGranular => Layer.Source == LayerSource.Granular;
         public bool IsCustom => Layer.Source == LayerSource.Custom;
-        public bool ShowAsphaltProps => IsAsphalt || (IsCustom && Layer.Kind == LayerKind.BoundAsphalt);
-        public bool ShowSandProps => IsGranular || (IsCustom && Layer.Kind == LayerKind.Soil);
+        public bool ShowAsphaltProps => IsAsphalt || (IsCustom && Layer.Kind == LayerKind.Asphalt);
+        public bool ShowSandProps => IsGranular || (IsCustom && Layer.Kind == LayerKind.Granular);
 
         public IEnumerable<Option> BinderOptions =>
             AsphaltCatalog.Binders(Layer.Mix).Select(b => new Option(b, AsphaltCatalog.Name(b)));
@@ -302,7 +302,7 @@ namespace Pavement.Acad.UI
                     // A custom layer starts from the kind of the last calculated layer, or unbound
                     // crushed before any calculation.
                     if (Layer.Source == LayerSource.Custom)
-                        Layer.Kind = _built?.Kind ?? LayerKind.UnboundCrushed;
+                        Layer.Kind = _built?.Kind ?? LayerKind.Unbound;
                     // Layer was written directly, bypassing the proxy, so proxy-bound fields are
                     // notified by hand.
                     P.Raise("CatalogId"); P.Raise("Kind");
@@ -338,10 +338,10 @@ namespace Pavement.Acad.UI
         internal static string Fmt(double v) => v.ToString("0.###", CultureInfo.GetCultureInfo("ru-RU"));
         internal static string KindName(LayerKind k) => k switch
         {
-            LayerKind.BoundAsphalt => "асфальтобетон",
-            LayerKind.BoundOrganic => "монолитный на органическом вяжущем",
-            LayerKind.BoundInorganic => "монолитный на неорганическом вяжущем",
-            LayerKind.UnboundCrushed => "неукреплённый каменный",
+            LayerKind.Asphalt => "асфальтобетон",
+            LayerKind.OrganicBound => "монолитный на органическом вяжущем",
+            LayerKind.InorganicBound => "монолитный на неорганическом вяжущем",
+            LayerKind.Unbound => "неукреплённый каменный",
             _ => "малосвязный (песок, ПГС)",
         };
     }

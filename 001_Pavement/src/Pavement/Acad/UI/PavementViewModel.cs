@@ -90,7 +90,7 @@ internal sealed class PavementViewModel : ObservableObject
     private double? ProjectDefault(string key)
     {
         var p = _project;
-        bool odn = p.Standard == Standard.Odn;
+        bool odn = p.Standard == Standard.Odn218046;
         double[] levels = OdnNorms.ReliabilityLevels(p.Type, p.Category);
         // Without an explicit Kn, the first reliability level is used. With no levels it is null,
         // and then odnS is null as well.
@@ -205,7 +205,7 @@ internal sealed class PavementViewModel : ObservableObject
         foreach (var v in p.Vehicles) Vehicles.Add(Track(new VehicleItem(v, () => _project)));
         MoistureMeasures = Enum.GetValues(typeof(MoistureMeasure)).Cast<MoistureMeasure>()
             .Select(m => new CheckItem(Capital(SoilCatalog.Name(m)), p.MoistureMeasures.Contains(m), on => Toggle(p.MoistureMeasures, m, on))).ToList();
-        InflowMeasures = new[] { (InflowMeasure.Shoulders, "Укрепление обочин"), (InflowMeasure.MonolithicBase, "Монолитные слои основания или укрепление верха рабочего слоя, воздушные пустоты до 5 %"),
+        InflowMeasures = new[] { (InflowMeasure.ShoulderStrengthening, "Укрепление обочин"), (InflowMeasure.MonolithicUpTo5, "Монолитные слои основания или укрепление верха рабочего слоя, воздушные пустоты до 5 %"),
             (InflowMeasure.MonolithicBaseHighAir, "То же, воздушные пустоты от 5 до 10 %") }
             .Select(t => new CheckItem(t.Item2, p.InflowMeasures.Contains(t.Item1), on => Toggle(p.InflowMeasures, t.Item1, on))).ToList();
         // This is reset after the lists are rebuilt, so loading alone never shows the file as
@@ -273,10 +273,10 @@ internal sealed class PavementViewModel : ObservableObject
         bool odn = IsOdn;
         // Each standard has its own load groups, so groups of the other standard are mapped to a
         // default. CustomVehicle is kept under both.
-        if (odn && (_project.LoadGroup == LoadGroup.Gost01 || _project.LoadGroup == LoadGroup.Gost11))
-            _project.LoadGroup = LoadGroup.OdnA1;
-        if (!odn && (_project.LoadGroup == LoadGroup.OdnA1 || _project.LoadGroup == LoadGroup.OdnA2 || _project.LoadGroup == LoadGroup.OdnA3))
-            _project.LoadGroup = LoadGroup.Gost11;
+        if (odn && (_project.LoadGroup == LoadGroup.A10 || _project.LoadGroup == LoadGroup.A115))
+            _project.LoadGroup = LoadGroup.A1;
+        if (!odn && (_project.LoadGroup == LoadGroup.A1 || _project.LoadGroup == LoadGroup.A2 || _project.LoadGroup == LoadGroup.A3))
+            _project.LoadGroup = LoadGroup.A115;
         if (!odn && _project.Zone < 2) _project.Zone = 2;
         // A Kn that is not among the ODN levels is cleared, so the table default applies again.
         if (odn && _project.Kn is { } kn && !OdnNorms.ReliabilityLevels(_project.Type, _project.Category).Contains(kn)) _project.Kn = null;
@@ -316,13 +316,13 @@ internal sealed class PavementViewModel : ObservableObject
     public IEnumerable<Option> CategoryOptions => Enum.GetValues(typeof(RoadCategory)).Cast<RoadCategory>().Select(c => new Option(c, Norms.Name(c)));
     public IEnumerable<Option> TypeOptions => Enum.GetValues(typeof(PavementType)).Cast<PavementType>().Select(t => new Option(t, Capital(Norms.Name(t))));
     /// <summary>Расчёт ведётся по ОДН 218.046-01.</summary>
-    public bool IsOdn => _project.Standard == Standard.Odn;
+    public bool IsOdn => _project.Standard == Standard.Odn218046;
     /// <summary>Обозначение нормативного документа расчёта.</summary>
     public string StandardName => IsOdn ? "ОДН 218.046-01" : "ГОСТ Р 71404-2024";
     public IEnumerable<Option> StandardOptions => new[]
     {
         new Option(Standard.Gost, "ГОСТ Р 71404-2024 «Нежёсткие дорожные одежды. Правила проектирования»"),
-        new Option(Standard.Odn, "ОДН 218.046-01 «Проектирование нежёстких дорожных одежд»") };
+        new Option(Standard.Odn218046, "ОДН 218.046-01 «Проектирование нежёстких дорожных одежд»") };
     /// <summary>Дорожно-климатические зоны: по ГОСТ — со II, по ОДН — с I.</summary>
     public IEnumerable<Option> ZoneOptions => (IsOdn ? new[] { 1, 2, 3, 4, 5 } : new[] { 2, 3, 4, 5 }).Select(z => new Option(z, SoilCatalog.ZoneName(z)));
     /// <summary>Число подзон выбранной зоны; 0 — подзон нет.</summary>
@@ -358,19 +358,19 @@ internal sealed class PavementViewModel : ObservableObject
         new Option(1, "1 — сухие места", "Поверхностный сток обеспечен, грунтовые воды не влияют"),
         new Option(2, "2 — сырые места", "Сток не обеспечен, кратковременный застой поверхностных вод"),
         new Option(3, "3 — мокрые места", "Грунтовые воды или длительный застой поверхностных вод") };
-    public IEnumerable<Option> ReliefOptions => new[] { new Option(Pavement.Core.Catalog.Relief.Flat, "Равнинный"), new Option(Pavement.Core.Catalog.Relief.Foothill, "Предгорный"), new Option(Pavement.Core.Catalog.Relief.Mountain, "Горный") };
-    public IEnumerable<Option> HeavingOptions => new[] { new Option(HeavingGroup.I, "I — непучинистый"), new Option(HeavingGroup.II, "II — слабопучинистый"), new Option(HeavingGroup.III, "III — пучинистый"), new Option(HeavingGroup.IV, "IV — сильнопучинистый"), new Option(HeavingGroup.V, "V — чрезмернопучинистый") };
+    public IEnumerable<Option> ReliefOptions => new[] { new Option(Pavement.Core.Catalog.Relief.Plain, "Равнинный"), new Option(Pavement.Core.Catalog.Relief.Foothill, "Предгорный"), new Option(Pavement.Core.Catalog.Relief.Mountain, "Горный") };
+    public IEnumerable<Option> HeavingOptions => new[] { new Option(HeavingGroup.None, "I — непучинистый"), new Option(HeavingGroup.II, "II — слабопучинистый"), new Option(HeavingGroup.III, "III — пучинистый"), new Option(HeavingGroup.IV, "IV — сильнопучинистый"), new Option(HeavingGroup.V, "V — чрезмернопучинистый") };
     /// <summary>Типы ТС выбранных норм и пункт для задания вручную.</summary>
     public IEnumerable<Option> VehicleTypeOptions => VehicleCatalog.For(_project.Standard).Select(v => new Option(v.Id, v.Name, v.Remark))
         .Concat(new[] { new Option("custom", "Другое ТС — задать Sm сум вручную") });
-    public IEnumerable<Option> ThermalSandOptions => new[] { new Option(ThermalSand.Large, "Крупный (λмз 2,03)"), new Option(ThermalSand.Medium, "Средний (λмз 2,175)"), new Option(ThermalSand.Small, "Мелкий (λмз 2,115)"), new Option(ThermalSand.Dust, "Пылеватый (λмз 2,0)") };
+    public IEnumerable<Option> ThermalSandOptions => new[] { new Option(ThermalSand.Coarse, "Крупный (λмз 2,03)"), new Option(ThermalSand.Medium, "Средний (λмз 2,175)"), new Option(ThermalSand.Fine, "Мелкий (λмз 2,115)"), new Option(ThermalSand.Silty, "Пылеватый (λмз 2,0)") };
     public string LAllowedHint => IsOdn ? "По таблице 4.3 ОДН: капитальные — 4 см, облегчённые — 6 см, переходные — 10 см"
         : "По ГОСТ Р 59120; при Тсл более 10 лет снижается на 20 % автоматически";
     public IEnumerable<Option> DrainSandOptions => new[] { new Option(DrainSand.Coarse, "Крупный"), new Option(DrainSand.Medium, "Средний"), new Option(DrainSand.Fine, "Мелкий") };
     public IEnumerable<Option> LoadOptions => IsOdn
-        ? new[] { new Option(LoadGroup.OdnA1, "А1 (100 кН, 0,6 МПа, D 37 см)"), new Option(LoadGroup.OdnA2, "А2 (110 кН, 0,6 МПа, D 39 см)"),
-            new Option(LoadGroup.OdnA3, "А3 (130 кН, 0,6 МПа, D 42 см)"), new Option(LoadGroup.CustomVehicle, "Другая нагрузка") }
-        : new[] { new Option(LoadGroup.Gost01, "А-10 (100 кН, 0,6 МПа)"), new Option(LoadGroup.Gost11, "А-11,5 (115 кН, 0,8 МПа)"), new Option(LoadGroup.CustomVehicle, "Другая нагрузка") };
+        ? new[] { new Option(LoadGroup.A1, "А1 (100 кН, 0,6 МПа, D 37 см)"), new Option(LoadGroup.A2, "А2 (110 кН, 0,6 МПа, D 39 см)"),
+            new Option(LoadGroup.A3, "А3 (130 кН, 0,6 МПа, D 42 см)"), new Option(LoadGroup.CustomVehicle, "Другая нагрузка") }
+        : new[] { new Option(LoadGroup.A10, "А-10 (100 кН, 0,6 МПа)"), new Option(LoadGroup.A115, "А-11,5 (115 кН, 0,8 МПа)"), new Option(LoadGroup.CustomVehicle, "Другая нагрузка") };
     public bool IsCustomLoad => _project.LoadGroup == LoadGroup.CustomVehicle;
     public IEnumerable<Option> SoilOptions => Enum.GetValues<SoilKind>().Select(s => new Option(s, SoilCatalog.Name(s)));
     /// <summary>Грунт рабочего слоя связный.</summary>
@@ -381,20 +381,20 @@ internal sealed class PavementViewModel : ObservableObject
     public IEnumerable<Option> SourceOptions => new[]
     {
         new Option(LayerSource.Asphalt, "Асфальтобетон"),
-        new Option(LayerSource.Base, "Основание"),
-        new Option(LayerSource.Natural, "Песок, ПГС"),
-        new Option(LayerSource.Manual, "Вручную") };
+        new Option(LayerSource.Material, "Основание"),
+        new Option(LayerSource.Granular, "Песок, ПГС"),
+        new Option(LayerSource.Custom, "Вручную") };
     public IEnumerable<Option> MixOptions => new[]
     {
         new Option(AsphaltMix.Dense, "Асфальтобетон (ГОСТ Р 58401.1, 58406.2)"),
-        new Option(AsphaltMix.Porous, "ЩМА, SMA (ГОСТ Р 58406.1, 58401.2)") };
+        new Option(AsphaltMix.Sma, "ЩМА, SMA (ГОСТ Р 58406.1, 58401.2)") };
     public IEnumerable<Option> KindOptions => Enum.GetValues(typeof(LayerKind)).Cast<LayerKind>().Select(k => new Option(k, Capital(LayerItem.KindName(k))));
     public IEnumerable<Option> CourseOptions => new[]
     {
         new Option(null, "По положению слоя"),
         new Option(AsphaltCourse.Top, "Верхний слой покрытия"),
-        new Option(AsphaltCourse.Bottom, "Нижний слой покрытия"),
-        new Option(AsphaltCourse.Base, "Слой основания") };
+        new Option(AsphaltCourse.Lower, "Нижний слой покрытия"),
+        new Option(AsphaltCourse.Intermediate, "Слой основания") };
     /// <summary>Сообщение, если нормы не дают табличных Кн и Кпр для выбранных категории и типа одежды.</summary>
     public string? NoTableMessage
     {
@@ -450,7 +450,7 @@ internal sealed class PavementViewModel : ObservableObject
     public ICommand MoveDownCommand { get; }
     private void AddLayer()
     {
-        var dto = new ProjectLayer { Name = "ЩПС 0–31,5 мм", H = 20, Source = LayerSource.Base, CatalogId = "shps-base-0-31.5" };
+        var dto = new ProjectLayer { Name = "ЩПС 0–31,5 мм", H = 20, Source = LayerSource.Material, CatalogId = "shps-base-0-31.5" };
         // The new layer goes right after the selected one, or at the end when nothing is selected.
         int at = SelectedLayer == null ? Layers.Count : Layers.IndexOf(SelectedLayer) + 1;
         // The project's layer list and Layers must keep the same order at the same indexes.
@@ -656,7 +656,7 @@ internal sealed class PavementViewModel : ObservableObject
             {
                 // Catalog-sourced layers drop their stored values so the hint shows what the
                 // calculation derives by itself. Manual layers keep theirs.
-                if (l.Source != LayerSource.Manual)
+                if (l.Source != LayerSource.Custom)
                     l.E = l.EShear = l.EBend = l.EStatic = l.Gamma = l.R0 = l.M = l.Alpha = l.C = l.Phi = l.CStatic = l.PhiStatic = null;
                 // Lambda, K2 and Kd are cleared for every layer, whatever its source.
                 l.Lambda = null; l.K2 = null; l.Kd = null;

@@ -28,7 +28,7 @@ internal static class ResultFormatter
     public static List<ResultSection> Build(ProjectResult r)
     {
         var list = new List<ResultSection>();
-        bool odn = r.Project.Standard == Standard.ODN;
+        bool odn = r.Project.Standard == Standard.Odn218046;
         string R(string gost, string odnRef) => odn ? odnRef : gost;
 
         // Input errors come first as a failed section. The later sections are still added when

@@ -35,7 +35,7 @@ namespace Pavement.Core.Catalog
         static (VehicleType, double[]) T(string id, string name, Standard std, params double[] axles)
             => (new VehicleType { Id = id, Name = name, Standard = std, S10 = Reduce(axles, 100), S115 = Reduce(axles, 115) }, axles);
 
-        static double Reduce(double[] axles, double q) => Math.Round(axles.Sum(a => Math.Pow(a / q, Exponent)), 4);
+        static double Reduce(double[] axles, double q) => Math.Round(axles.Sum(a => Math.Pow(a / q, Exponent)), 5);
 
         /// <summary>Тип по идентификатору; null — тип не задан (ТС, заданное вручную) или неизвестен.</summary>
         public static VehicleType? Find(string? typeId) => Types.FirstOrDefault(t => t.Type.Id == typeId).Type;

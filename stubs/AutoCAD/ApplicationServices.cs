@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public sealed class DocumentCollection
     {
-        public Document? MdiActiveDocument { get; set; } = new Document();
+        public Document? MdiActiveDocument { get; } = new Document();
     }
 
     public sealed class Document
@@ -81,15 +81,12 @@ namespace Autodesk.AutoCAD.Runtime
         void Terminate();
     }
 
-    public enum CommandFlags { Modal = 0, Transparent = 1, UsePickSet = 2, Session = 0x200000 }
+    public enum CommandFlags { Modal }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class CommandMethodAttribute : Attribute
     {
-        public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags)
-        { GroupName = groupName; GlobalName = globalName; Flags = flags; }
-        public string GroupName { get; }
+        public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags) { GlobalName = globalName; }
         public string GlobalName { get; }
-        public CommandFlags Flags { get; }
     }
 }

@@ -69,7 +69,6 @@ namespace Autodesk.Windows
     {
         public System.Windows.Controls.Orientation Orientation { get; set; }
         public ICommand? CommandHandler { get; set; }
-        public object? CommandParameter { get; set; }
     }
 
     public sealed class RibbonToolTip

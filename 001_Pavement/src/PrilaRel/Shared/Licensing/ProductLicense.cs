@@ -48,7 +48,7 @@ internal sealed class ProductLicense
 
     /// <summary>Хэш имени компьютера и пользователя: лицензия привязана к рабочему месту.</summary>
     public static string Machine { get; } = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(
-        Environment.MachineName + "|" + Environment.UserName + "|" + Environment.OSVersion.VersionString)))[..32];
+        Environment.MachineName + "|" + Environment.UserName)))[..32];
 
     private sealed class LicenseFile
     {

@@ -44,7 +44,7 @@ public static class PrilaRelRibbon
         ComponentManager.ItemInitialized += wait;
     }
 
-    static string Title(Sections s) => s switch { _ => "Дороги" };
+    static string Title(Sections s) => s == Sections.Roads ? "Дороги" : s.ToString();
 
     static void Add(Sections section, ButtonSpec[] buttons)
     {

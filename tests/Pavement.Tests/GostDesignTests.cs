@@ -45,4 +45,28 @@ public class GostDesignTests
         Assert.StartsWith("Не задана конструкция", Assert.Single(r.Errors));
         Assert.Null(r.Design);
     }
+
+    [Fact]
+    public void ThinSandLayersFailTheDrainageCheckAndTheDesign()
+    {
+        var p = PavementService.DefaultProject();
+        p.Layers[3].H = 10;
+        var r = ProjectCalculator.Calculate(p);
+        Assert.False(r.DrainageOk);
+        Assert.False(r.Ok);
+        Assert.False(Assert.Single(ResultFormatter.Build(r), s => s.Title == "Осушение").Ok);
+    }
+
+    /// <summary>A catalogue type takes the catalogue's S for the load group; a custom vehicle keeps its own.</summary>
+    [Fact]
+    public void TrafficUsesCatalogueSOrTheCustomVehiclesOwn()
+    {
+        var p = PavementService.DefaultProject();
+        p.Vehicles = new() { new Vehicle { TypeId = "gost-D", Name = "Автобус", N = 100, S = 5 }, new Vehicle { Name = "Особый", N = 10, S = 0.7 } };
+        p.LoadGroup = LoadGroup.A10;
+        var v = ProjectCalculator.BuildInput(p).Traffic.Vehicles;
+        Assert.Equal(Pavement.Core.Catalog.VehicleCatalog.Find("gost-D").S10, v[0].S);
+        Assert.Equal(0.7, v[1].S);
+        Assert.Null(Pavement.Core.Catalog.VehicleCatalog.S("gost-D", Standard.Odn218046, LoadGroup.A1));
+    }
 }

@@ -109,23 +109,21 @@ namespace Pavement.Core.Report
         /// <summary>Runs of the text: «_{…}» and «^{…}» become sub- and superscript runs, '\n' a break.</summary>
         void Runs(string text, bool bold, double sizePt)
         {
+            // A mark is '_' or '^' followed by '{' and closed by the next '}'.
+            bool Mark(int at) => (text[at] == '_' || text[at] == '^') && at + 1 < text.Length && text[at + 1] == '{';
             int i = 0;
             while (i < text.Length)
             {
-                string pos = null;
                 int end;
-                if ((text[i] == '_' || text[i] == '^') && i + 1 < text.Length && text[i + 1] == '{'
-                    && (end = text.IndexOf('}', i + 2)) > 0)
+                if (Mark(i) && (end = text.IndexOf('}', i + 2)) > 0)
                 {
-                    pos = text[i] == '_' ? "subscript" : "superscript";
-                    Run(text.Substring(i + 2, end - i - 2), bold, sizePt, pos);
+                    Run(text.Substring(i + 2, end - i - 2), bold, sizePt, text[i] == '_' ? "subscript" : "superscript");
                     i = end + 1;
                     continue;
                 }
                 end = i + 1;
-                while (end < text.Length && !((text[end] == '_' || text[end] == '^') && end + 1 < text.Length && text[end + 1] == '{'))
-                    end++;
-                Run(text.Substring(i, end - i), bold, sizePt, pos);
+                while (end < text.Length && !Mark(end)) end++;
+                Run(text.Substring(i, end - i), bold, sizePt, null);
                 i = end;
             }
         }

@@ -61,7 +61,7 @@ namespace Pavement.Core.Catalog
         {
             var t = Types.FirstOrDefault(x => x.Type.Id == typeId);
             if (t.Type == null || t.Type.Standard != std || Axle(group) is not { } q) return null;
-            return q == 100 ? t.Type.S10 : q == 115 ? t.Type.S115 : Reduce(t.Axles, q);
+            return Reduce(t.Axles, q);
         }
 
         /// <summary>Источник коэффициентов приведения для отчёта и подсказок.</summary>

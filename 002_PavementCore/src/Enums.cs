@@ -44,7 +44,7 @@ namespace Pavement.Core
     public enum MoistureMeasure
     {
         MonolithicGranular, MonolithicSandyLoam, MonolithicLoam, ShouldersBound, ShouldersStone,
-        PipeDrainage, Waterproofing, HighCompaction, None,
+        PipeDrainage, Waterproofing, HighCompaction,
     }
 }
 

@@ -40,6 +40,17 @@ public class OdnDesignTests
     }
 
     [Fact]
+    public void MonolithicBaseMeasuresCountTheLargestAndOnlyUnderScheme1()
+    {
+        var p = OdnProject();
+        p.MoistureMeasures = new() { MoistureMeasure.MonolithicGranular, MoistureMeasure.MonolithicLoam };
+        Assert.Equal(0.08, ProjectCalculator.Calculate(p).Moisture.Delta2, 9);
+
+        p.MoistureScheme = 2;
+        Assert.Equal(0, ProjectCalculator.Calculate(p).Moisture.Delta2, 9);
+    }
+
+    [Fact]
     public void ShortFrostProtectionGetsTheRefinedLayerThickness()
     {
         var p = OdnProject();

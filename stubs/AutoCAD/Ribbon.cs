@@ -16,15 +16,17 @@ namespace Autodesk.Windows
         public static RibbonControl? Ribbon => _ribbon;
 
         /// <summary>Raised for every item the host initialises, the ribbon among them.</summary>
-        public static event EventHandler? ItemInitialized;
+        public static event EventHandler<RibbonItemEventArgs>? ItemInitialized;
 
         /// <summary>The host's part: creates the ribbon and announces it.</summary>
         public static void CreateRibbon()
         {
             _ribbon ??= new RibbonControl();
-            ItemInitialized?.Invoke(null, EventArgs.Empty);
+            ItemInitialized?.Invoke(null, new RibbonItemEventArgs());
         }
     }
+
+    public class RibbonItemEventArgs : EventArgs { }
 
     public sealed class RibbonControl
     {

@@ -34,7 +34,7 @@ public static class PrilaRelRibbon
     public static void Register(Sections section, ButtonSpec[] buttons)
     {
         if (ComponentManager.Ribbon != null) { Add(section, buttons); return; }
-        EventHandler? wait = null;
+        EventHandler<RibbonItemEventArgs>? wait = null;
         wait = (_, _) =>
         {
             if (ComponentManager.Ribbon == null) return;

@@ -138,8 +138,7 @@ namespace Pavement.Core.Catalog
         {
             if (zone < 2) return null;
             // These measures correct moisture only under scheme 1.
-            if ((m == MoistureMeasure.MonolithicGranular || m == MoistureMeasure.MonolithicSandyLoam || m == MoistureMeasure.MonolithicLoam
-                || m == MoistureMeasure.ShouldersBound || m == MoistureMeasure.ShouldersStone) && scheme != 1) return null;
+            if ((SoilCatalog.IsItem1(m) || m == MoistureMeasure.ShouldersBound || m == MoistureMeasure.ShouldersStone) && scheme != 1) return null;
             // High compaction gives 0.03 in every zone but II; other measures take their value
             // from the soil catalog.
             return m == MoistureMeasure.HighCompaction ? (zone != 2 ? (double?)0.03 : null) : SoilCatalog.Delta2(m, zone);
@@ -174,7 +173,7 @@ namespace Pavement.Core.Catalog
                 // Among the three monolithic base measures only the largest correction
                 // counts; every other measure adds on top. For example, base corrections 0.02 and
                 // 0.03 plus one other 0.01 give Delta2 = 0.04.
-                if (meas == MoistureMeasure.MonolithicGranular || meas == MoistureMeasure.MonolithicSandyLoam || meas == MoistureMeasure.MonolithicLoam) withBase = Math.Max(withBase, d.Value);
+                if (SoilCatalog.IsItem1(meas)) withBase = Math.Max(withBase, d.Value);
                 else other += d.Value;
             }
             res.Delta2 = withBase + other;

@@ -63,7 +63,7 @@ namespace Pavement.Core.Catalog
             return col[Math.Max(0, Math.Min(3, zone - 2))];
         }
 
-        private static bool IsItem1(MoistureMeasure m) =>
+        internal static bool IsItem1(MoistureMeasure m) =>
             m is MoistureMeasure.MonolithicGranular or MoistureMeasure.MonolithicSandyLoam or MoistureMeasure.MonolithicLoam;
 
         /// <summary>Поправка Δ3 (номограмма В.2) по толщине слоёв из непучинистых материалов h

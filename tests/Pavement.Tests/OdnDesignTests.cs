@@ -74,6 +74,25 @@ public class OdnDesignTests
     }
 
     [Fact]
+    public void TableModuliStepSteadilyFromRowToRow()
+    {
+        // Table П.2.5: silty sand loses 6 MPa with each 0.05 of moisture.
+        Assert.Equal(66, OdnCatalog.SoilModulus(SoilKind.SiltySand, 0.75), 9);
+        // Table П.3.2 at +30 °C (zone III): a softer binder never gives a stiffer shear modulus.
+        var e = Enum.GetValues<OdnBinder>().Select(b => OdnCatalog.Asphalt(OdnMix.DenseB, b, 2, 3).EShear).ToList();
+        Assert.Equal(e.OrderByDescending(x => x), e);
+        Assert.Equal(e.Count, e.Distinct().Count());
+    }
+
+    [Fact]
+    public void LightGravelOnBitumenKeepsItsOwnLambda()
+    {
+        double Lambda(string id) => ProjectCalculator.LayerLambda(new ProjectLayer { Source = LayerSource.Material, CatalogId = id }, "", new());
+        Assert.Equal(0.52, Lambda("odn-light-gravel-bit"));
+        Assert.Equal(1.86, Lambda("odn-gravel-c1"));
+    }
+
+    [Fact]
     public void Figure3IsReadFromRatio5AndFigure2BelowIt()
     {
         Assert.Equal(3, OdnNomograms.Shear(1.5, 5, 20).Figure);

@@ -55,7 +55,7 @@ namespace Pavement.Core.Catalog
         // Table P.3.2 — dynamic modulus by binder grade: columns +10/20/30/40/50 °C
         static readonly double[,] DenseE = {
             { 4400, 2600, 1550, 850, 520 }, { 3200, 1800, 1100, 650, 460 },
-            { 2400, 1200, 550, 550, 420 }, { 1500, 800, 670, 460, 380 }, { 1200, 600, 500, 420, 360 } };
+            { 2400, 1200, 700, 550, 420 }, { 1500, 800, 670, 460, 380 }, { 1200, 600, 500, 420, 360 } };
         static readonly double[,] PorousE = {
             { 2800, 1700, 900, 540, 390 }, { 2000, 1200, 700, 460, 360 },
             { 1400, 800, 510, 380, 350 }, { 1100, 600, 400, 340, 340 }, { 950, 450, 350, 330, 330 } };
@@ -197,7 +197,7 @@ namespace Pavement.Core.Catalog
         public static double SoilModulus(SoilKind s, double w, List<string> notes = null)
             => s == SoilKind.SiltySand
                 ? SoilCatalog.Lerp(new[] { .50, .55, .60, .65, .70, .75, .80, .85, .90, .95 },
-                    new[] { 96.0, 90, 84, 78, 72, 60, 60, 54, 48, 43 }, w, "влажность", notes)
+                    new[] { 96.0, 90, 84, 78, 72, 66, 60, 54, 48, 43 }, w, "влажность", notes)
                 : SoilCatalog.ModulusB4(s, w, notes);
 
         public static SoilProperties Cohesive(SoilKind s, double wp, double sumNp, List<string> notes = null)

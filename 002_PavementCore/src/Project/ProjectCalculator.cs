@@ -270,7 +270,7 @@ namespace Pavement.Core.Project
                         Note("λ принят как для щебня из гранита — 1,86 Вт/(м·К) (таблица П.5.1, п. 24); для известнякового щебня — 1,39.");
                         return 1.86;
                     }
-                    if (id.Contains("gravel-"))
+                    if (id.StartsWith("odn-gravel-"))
                         return 1.86;
                     // These materials are matched by the ending of the catalogue id.
                     if (id.EndsWith("styro-concrete") || id.EndsWith("agloporite-bit")) return 0.23;

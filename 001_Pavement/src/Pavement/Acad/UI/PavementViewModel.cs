@@ -565,6 +565,8 @@ internal sealed class PavementViewModel : ObservableObject
         {
             _result = null;
             Sections = new List<ResultSection> { new ResultSection { Title = "Ошибка расчёта", Ok = false }.Row("", ex.Message, null, false) };
+            TrafficSummary = TrafficOnly();
+            SubgradeSummary = "";
         }
         foreach (var f in new[] { nameof(Result), nameof(Sections), nameof(TrafficSummary), nameof(SubgradeSummary), nameof(Overall), nameof(OverallText), nameof(TotalThickness) })
             OnPropertyChanged(f);
@@ -668,7 +670,7 @@ internal sealed class PavementViewModel : ObservableObject
             outLayers = ProjectCalculator.BuildInput(p, res).Layers;
             _wpCalc = res.Moisture?.Wp;
         }
-        catch (ArgumentException) { }
+        catch (ArgumentException) { _wpCalc = null; }
         SD?.Refresh();
         for (int i = 0; i < Layers.Count; i++)
             Layers[i].SetComputed(layers != null && i < layers.Count ? layers[i] : null, outLayers != null && i < outLayers.Count ? outLayers[i] : null);

@@ -46,15 +46,20 @@ public partial class PavementWindow : Window
     void Combo_Loaded(object sender, RoutedEventArgs e)
     {
         var cb = (ComboBox)sender;
-        // The Tag marks that the handlers are already attached, so a repeated Loaded only resyncs
-        // and never adds duplicate handlers.
+        // при смене списка SelectedValue требует явного UpdateTarget. The static descriptor would
+        // hold the combo for the session, so this handler is attached on every Loaded and
+        // removed on Unloaded.
+        ItemsSourceDescriptor.AddValueChanged(cb, ItemsSource_Changed);
+        // The Tag marks that the other handlers are already attached, so a repeated Loaded only
+        // resyncs and never adds duplicate handlers.
         if (cb.Tag as string == "synced") { Resync(cb); return; }   // повторная загрузка
         cb.Tag = "synced";
-        // при смене списка SelectedValue требует явного UpdateTarget
-        ItemsSourceDescriptor.AddValueChanged(cb, (s, a) => Resync(cb));
+        cb.Unloaded += (s, a) => ItemsSourceDescriptor.RemoveValueChanged(cb, ItemsSource_Changed);
         ((FrameworkElement)cb).DataContextChanged += (s, a) => Resync(cb);   // другие слои в ItemsControl
         Resync(cb);
     }
+
+    void ItemsSource_Changed(object? sender, EventArgs e) => Resync((ComboBox)sender!);
 
     void Resync(ComboBox cb)
     {

@@ -135,32 +135,32 @@ public static class Drainage
     {
         // столбец: 0 — прочие грунты, 1 — суглинки и глины, 2 — пылеватые суглинки,
         // 3 — пылеватые супеси
-        int row = s switch
+        int column = s switch
         {
             SoilKind.SiltySandyLoam or SoilKind.HeavySiltySandyLoam => 3,
             SoilKind.LightSiltyLoam or SoilKind.HeavySiltyLoam => 2,
             SoilKind.LightLoam or SoilKind.HeavyLoam or SoilKind.Clay => 1,
             _ => 0
         };
-        // Scheme is clamped to 1..3 before indexing. Despite its name, row picks the column.
+        // Scheme is clamped to 1..3 before indexing.
         if (zone <= 2)
         {
             double[,] q = { { 15, 20, 35, 80 }, { 25, 50, 80, 130 }, { 60, 90, 130, 180 } };
             double[,] f = { { 2.5, 2, 3, 3.5 }, { 3, 3, 4, 4.5 }, { 3.5, 4, 4.5, 5 } };
             int s3 = Math.Max(1, Math.Min(3, scheme)) - 1;
-            return (q[s3, row], f[s3, row]);
+            return (q[s3, column], f[s3, column]);
         }
         if (zone == 3)
         {
             double[,] q = { { 10, 10, 15, 30 }, { 15, 25, 30, 40 }, { 25, 40, 50, 60 } };
             double[,] f = { { 1.5, 1.5, 2, 3 }, { 2, 2, 2.5, 3 }, { 2.5, 2.5, 3.5, 4 } };
             int s3 = Math.Max(1, Math.Min(3, scheme)) - 1;
-            return (q[s3, row], f[s3, row]);
+            return (q[s3, column], f[s3, column]);
         }
         // ДКЗ IV–V — без разделения по схемам увлажнения
         double[] qFlat = { 20, 20, 30, 40 };
         double[] fFlat = { 2, 2, 2.5, 3 };
-        return (qFlat[row], fFlat[row]);
+        return (qFlat[column], fFlat[column]);
     }
 
     /// <summary>
@@ -198,12 +198,12 @@ public static class Drainage
     /// </summary>
     internal static double Table15(InflowMeasure m, int scheme, SoilKind s)
     {
-        bool light = s is SoilKind.HeavyLoam or SoilKind.Clay;     // тяжёлые суглинки и глины
+        bool heavy = s is SoilKind.HeavyLoam or SoilKind.Clay;     // тяжёлые суглинки и глины
         return m switch
         {
             InflowMeasure.ShoulderStrengthening => scheme == 1
-                ? new[] { 0.7, 0.75, 0.8 }[light ? 2 : s == SoilKind.LightLoam ? 1 : 0]
-                : new[] { 0.85, 0.95, 0.95 }[light ? 2 : s == SoilKind.LightLoam ? 1 : 0],
+                ? new[] { 0.7, 0.75, 0.8 }[heavy ? 2 : s == SoilKind.LightLoam ? 1 : 0]
+                : new[] { 0.85, 0.95, 0.95 }[heavy ? 2 : s == SoilKind.LightLoam ? 1 : 0],
             InflowMeasure.MonolithicUpTo5 => scheme == 1 ? 0.8 : 0.9,
             _ => scheme == 1 ? 0.9 : 0.95,
         };
@@ -279,10 +279,10 @@ public static class Drainage
             { 0.58, 0.49, 0.40, 0.30 },
             { 0.51, 0.42, 0.33, 0.24 },
         };
-        // Both arguments are clamped to the grid by ci. Example: h 0.25, n 0.30 → fh 0.5, fn 0.5.
-        // Then a0 0.665, a1 0.60, p 0.6325.
-        double fh = ci(hs, h, out int ih);
-        double fn = ci(ns, n, out int ii);
+        // Both arguments are clamped to the grid by GridFraction. Example: h 0.25, n 0.30 → fh 0.5,
+        // fn 0.5. Then a0 0.665, a1 0.60, p 0.6325.
+        double fh = GridFraction(hs, h, out int ih);
+        double fn = GridFraction(ns, n, out int ii);
         double a0 = v[ih, ii] + (v[ih, ii + 1] - v[ih, ii]) * fn;
         double a1 = v[ih + 1, ii] + (v[ih + 1, ii + 1] - v[ih + 1, ii]) * fn;
         double p = a0 + (a1 - a0) * fh;
@@ -356,7 +356,7 @@ public static class Drainage
     });
 
     /// <summary>Доля отрезка сетки, в который попадает x (x ограничивается концами сетки).</summary>
-    internal static double ci(double[] xs, double x, out int i)
+    internal static double GridFraction(double[] xs, double x, out int i)
     {
         x = Math.Max(xs[0], Math.Min(xs[^1], x));
         i = 0;

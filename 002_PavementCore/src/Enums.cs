@@ -48,10 +48,6 @@ namespace Pavement.Core
     }
 }
 
-namespace Pavement.Core.Standards
-{
-}
-
 namespace Pavement.Core.Catalog
 {
     /// <summary>Асфальтобетон по ОДН 218.046-01; OdnCatalog relies on this order.</summary>

@@ -93,7 +93,7 @@ public static class Frost
         // HActual/100).
         double? hy = f.GroundwaterDepth.HasValue
             ? (odn ? f.GroundwaterDepth.Value - r.HActual / 100.0 : f.GroundwaterDepth.Value)
-            : (double?)null;
+            : null;
         // Depths under 0.5 m read the curve at 0.5. Without groundwater data the fixed 0.53 or
         // 0.43 is used.
         r.Kugv = hy is { } h ? Curve("kugv", heavy ? "1" : "2", Math.Max(h, 0.5)) : (heavy ? 0.53 : 0.43);

@@ -253,14 +253,14 @@ namespace Pavement.Core
         /// </summary>
         static List<(string name, double h, double E, int topIndex)> ElasticLayers(DesignInput input)
         {
-            var list = new List<(string, double, double, int)>();
+            var list = new List<(string name, double h, double E, int topIndex)>();
             for (int i = 0; i < input.Layers.Count; i++)
             {
                 var l = input.Layers[i];
-                if (list.Count > 0 && list[list.Count - 1].Item1 == l.Name && Math.Abs(list[list.Count - 1].Item3 - l.E) < 1e-9)
+                if (list.Count > 0 && list[list.Count - 1].name == l.Name && Math.Abs(list[list.Count - 1].E - l.E) < 1e-9)
                 {
                     var t = list[list.Count - 1];
-                    list[list.Count - 1] = (t.Item1, t.Item2 + l.HCalc, t.Item3, i);
+                    list[list.Count - 1] = (t.name, t.h + l.HCalc, t.E, i);
                 }
                 else list.Add((l.Name, l.HCalc, l.E, i));
             }
@@ -488,7 +488,7 @@ namespace Pavement.Core
             else res.K2 = (b >= 2 && stiffBelow) ? 0.8 : Norms.K2(bottom.Course);   // таблица Д.3
             // Example: R0 = 9.8, K1 = 0.347, K2 = 0.8 and T = 1.71 give 9.8 · 0.347 · 0.8 · 0.829
             // ≈ 2.26.
-            res.RN = res.R0 * res.K1 * res.K2 * (1 - 0.1 * res.T);
+            res.RN = res.R0 * res.K1 * res.K2 * (1 - Norms.Vr * res.T);
             res.K = res.RN / res.Sigma;
             if (res.R0 <= 0 || res.M <= 0 || res.Alpha <= 0)
                 throw new ArgumentException($"Для слоя «{bottom.Name}» не заданы R0, m, α (таблица Г.5).");

@@ -84,7 +84,7 @@ namespace Pavement.Core
             // kn is compared with a 1e-6 tolerance because it is a double. A level that is not in
             // the table for this pair gives null.
             var r = Table31.FirstOrDefault(x => x.Type == type && x.Cats.Contains(cat) && System.Math.Abs(x.Kn - kn) < 1e-6);
-            return r == null ? ((double Elastic, double Shear)?)null : (r.Elastic, r.Shear);
+            return r == null ? null : (r.Elastic, r.Shear);
         }
 
         // ---------- Коэффициент полосности ----------

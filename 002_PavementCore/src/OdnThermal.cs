@@ -62,12 +62,12 @@ namespace Pavement.Core
                 case 3: return 0.9;
                 case 4: return 0.85;
                 default:
-                    notes?.Add($"Для ДКЗ {SoilCatalogZone(zone)} понижающий коэффициент δ в п. 4.11 не установлен — принят 1,0 (в запас).");
+                    notes?.Add($"Для ДКЗ {ZoneName(zone)} понижающий коэффициент δ в п. 4.11 не установлен — принят 1,0 (в запас).");
                     return 1;
             }
         }
 
-        static string SoilCatalogZone(int z) => z == 5 ? "V" : z == 1 ? "I" : z.ToString(CultureInfo.InvariantCulture);
+        static string ZoneName(int z) => z == 5 ? "V" : z == 1 ? "I" : z.ToString(CultureInfo.InvariantCulture);
 
         /// <summary>Kод — поправка на срок службы: зависит от номера изолинии (I–II или далее) и срока службы.</summary>
         internal static double Kod(int iso, int years) => (iso <= 2, years) switch
@@ -249,11 +249,11 @@ namespace Pavement.Core
             for (int i = 1; i < pts.Count; i++)
                 if (pts[i].x >= x)
                 {
-                    var a = pts[i - 1]; var bb = pts[i];
+                    var a = pts[i - 1]; var b = pts[i];
                     // A zero-width segment returns its right point, so the division below never
                     // sees zero width.
-                    if (bb.x - a.x < 1e-12) return bb.y;
-                    return a.y + (bb.y - a.y) * (x - a.x) / (bb.x - a.x);
+                    if (b.x - a.x < 1e-12) return b.y;
+                    return a.y + (b.y - a.y) * (x - a.x) / (b.x - a.x);
                 }
             return pts[pts.Count - 1].y;
         }

@@ -1,5 +1,3 @@
-using Pavement.Core.Standards;
-
 namespace Pavement.Core.Catalog
 {
     /// <summary>Строка каталога — материал, который выбирают в таблице слоёв.</summary>

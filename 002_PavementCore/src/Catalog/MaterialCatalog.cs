@@ -269,8 +269,8 @@ namespace Pavement.Core.Catalog
         private static List<Material> Build()
         {
             var l = new List<Material>();
-            // Mark order matters: e[i] in Gin is the modulus for marks[i], and only index 4 (М70)
-            // gets the Mark70 remark.
+            // Mark order matters: e[i] in SpByMarks is the modulus for marks[i], and only index 4
+            // (М70) gets the Mark70 remark.
             int[] marks = { 10, 20, 40, 60, 70 };
 
             const string g1 = "Г.1 Обработанные и укреплённые материалы";
@@ -288,7 +288,7 @@ namespace Pavement.Core.Catalog
                 });
 
             // ── Таблица Г.1 СП 34.13330.2021, по маркам ─────────────────────────
-            void Gin(string id, string group, string name,
+            void SpByMarks(string id, string group, string name,
                 double[] e, double gamma,
                 LayerKind kind = LayerKind.InorganicBound)
             {
@@ -304,19 +304,19 @@ namespace Pavement.Core.Catalog
             }
 
             // ── Таблица Г.1: неорганические вяжущие ──
-            Gin("shgps-inorg", g1,
+            SpByMarks("shgps-inorg", g1,
                 "ЩГПС, обработанная неорганическими вяжущими (ГОСТ Р 70455); крупнообломочный грунт, укреплённый неорганическими вяжущими (ГОСТ Р 70452)",
                 new double[] { 400, 500, 600, 800, 870 }, 21);
-            Gin("sand-inorg", g1,
+            SpByMarks("sand-inorg", g1,
                 "Песчаный грунт, укреплённый неорганическими вяжущими (ГОСТ Р 70452)",
                 new double[] { 200, 400, 550, 700, 870 }, 21);
-            Gin("sand-inorg-org", g1,
+            SpByMarks("sand-inorg-org", g1,
                 "Песчаный грунт, укреплённый неорганическими совместно с органическими вяжущими (ГОСТ Р 70452)",
                 new double[] { 180, 300, 450, 600, 730 }, 21);
-            Gin("loam-inorg", g1,
+            SpByMarks("loam-inorg", g1,
                 "Супесь, суглинок, укреплённые неорганическими вяжущими (ГОСТ Р 70452)",
                 new double[] { 160, 250, 400, 550, 750 }, 19);
-            Gin("loam-inorg-org", g1,
+            SpByMarks("loam-inorg-org", g1,
                 "Супесь, суглинок, укреплённые неорганическими совместно с органическими вяжущими (ГОСТ Р 70452)",
                 new double[] { 150, 200, 300, 450, 600 }, 19);
 

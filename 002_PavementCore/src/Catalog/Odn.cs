@@ -202,8 +202,8 @@ namespace Pavement.Core.Catalog
 
         public static SoilProperties Cohesive(SoilKind s, double wp, double sumNp, List<string> notes = null)
         {
-            var (c4, p4, cS, pS) = SoilCatalog.StrengthB5(s, wp, sumNp, notes);
-            return new SoilProperties { E = SoilModulus(s, wp, notes), C = c4, Phi = p4, CStatic = cS, PhiStatic = pS, Gamma = MaterialCatalog.SoilGamma(s) };
+            var (c, phi, cStatic, phiStatic) = SoilCatalog.StrengthB5(s, wp, sumNp, notes);
+            return new SoilProperties { E = SoilModulus(s, wp, notes), C = c, Phi = phi, CStatic = cStatic, PhiStatic = phiStatic, Gamma = MaterialCatalog.SoilGamma(s) };
         }
 
         static GranularSoil G(string id, string name, double e, double rho, double[] phi, double[] c, SandSize size) => new GranularSoil

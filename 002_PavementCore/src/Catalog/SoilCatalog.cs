@@ -124,7 +124,7 @@ namespace Pavement.Core.Catalog
             r.Delta3 = Delta3(r.WTable, m.NonHeavingThickness, r.Notes);
             // Wр = (Wт + Δ + Δ1 − Δ2)·(1 + 0.1·T) − Δ3. With Wт 0.71, Δ 0.03, Δ1 0, Δ2 0.05, T 1.0
             // and Δ3 0.0174, this gives 0.69 × 1.1 − 0.0174 ≈ 0.742.
-            r.Wp = (r.WTable + r.Delta + r.Delta1 - r.Delta2) * (1 + 0.1 * r.T) - r.Delta3;
+            r.Wp = (r.WTable + r.Delta + r.Delta1 - r.Delta2) * (1 + Norms.Vr * r.T) - r.Delta3;
             // A surveyed moisture only ever raises Wр and never lowers it.
             if (m.Actual is double fact && fact > r.Wp)
             {
@@ -156,7 +156,7 @@ namespace Pavement.Core.Catalog
         /// This depends on the numeric order of SoilKind. Reordering that enum moves soils between
         /// the loam tables and the sandy-loam tables.
         /// </summary>
-        private static bool LoamGroup(SoilKind s) => (int)s >= 6;  // суглинок и глина — таблица В.7, пески и супеси — В.5
+        private static bool LoamGroup(SoilKind s) => s >= SoilKind.LightLoam;  // суглинок и глина — таблица В.7, пески и супеси — В.5
 
         /// <summary>Сцепление cN и угол внутреннего трения φN связного грунта при влажности w и
         /// заменяющей нагрузке ΣNp (таблица В.5 для песков пылеватых и супесей, В.7 — для суглинков

@@ -38,7 +38,6 @@ namespace Pavement.Core.Mechanics
         public static double J1(double x)
         {
             double ax = Math.Abs(x);
-            double r;
             if (ax < 8.0)
             {
                 double y = x * x;
@@ -54,7 +53,7 @@ namespace Pavement.Core.Mechanics
                 + z2 * (-0.0000002403370190))));
             double q1 = 0.04687499995 + z2 * (-0.0002002690873 + z2 * (0.000008449199096
                 + z2 * (-0.00000088228987 + z2 * 0.0000001057874120)));
-            r = Math.Sqrt(0.636619772 / ax) * (Math.Cos(xx) * p1 - z * Math.Sin(xx) * q1);
+            double r = Math.Sqrt(0.636619772 / ax) * (Math.Cos(xx) * p1 - z * Math.Sin(xx) * q1);
             return x < 0 ? -r : r;
         }
     }

@@ -21,14 +21,14 @@ public static class LayeredElastic
     /// Holds one structure's layer data, normalized by the load radius, and builds the boundary
     /// system for a single value of k.
     /// </summary>
-    private sealed class System_
+    private sealed class LayerSystem
     {
         public readonly double[] H;        // нормированные толщины (0 у полупространства)
         private readonly double[] _g, _nu;
         private readonly bool[] _smooth;
         private readonly int _n;
 
-        public System_(IReadOnlyList<ElasticLayer> layers, double a)
+        public LayerSystem(IReadOnlyList<ElasticLayer> layers, double a)
         {
             _n = layers.Count;
             H = new double[_n];
@@ -162,9 +162,9 @@ public static class LayeredElastic
         /// </summary>
         private void Put(double[,] m, int row, int layer, double[,] q, int qi, double sign)
         {
-            var hasInputs = layer == _n - 1;
+            var halfSpace = layer == _n - 1;
             var o = Offset(layer);
-            if (hasInputs)
+            if (halfSpace)
             {
                 m[row, o] += sign * q[qi, 2];     // Q3
                 m[row, o + 1] += sign * q[qi, 3]; // Q4
@@ -225,7 +225,7 @@ public static class LayeredElastic
         if (layers.Count == 1)
             return p * a * (1 - top.Nu) / g1;
 
-        var sys = new System_(layers, a);
+        var sys = new LayerSystem(layers, a);
         // The range shrinks as the top layer thickens, and the 1e-6 floor keeps a zero thickness
         // from dividing by zero. H0 = 2 gives kMax = 20, or 80 panels.
         var kMax = 40.0 / Math.Max(sys.H[0], 1e-6);
@@ -240,7 +240,7 @@ public static class LayeredElastic
     /// <summary>Радиальное напряжение в центре на подошве слоя при давлении p.</summary>
     public static double RadialStressAtBottom(IReadOnlyList<ElasticLayer> layers, int layer, double p, double a)
     {
-        var sys = new System_(layers, a);
+        var sys = new LayerSystem(layers, a);
         double hSum = 0;
         for (var i = 0; i <= layer; i++) hSum += sys.H[i];
         // The range is set by the depth to the bottom of the chosen layer.
@@ -264,7 +264,7 @@ public static class LayeredElastic
         if (layers.Count == 1)
             return p * a * baseline;
 
-        var sys = new System_(layers, a);
+        var sys = new LayerSystem(layers, a);
         var kMax = 40.0 / Math.Max(sys.H[0], 1e-6);
         var integral = Integrate(k =>
         {

@@ -185,16 +185,16 @@ public static class OdnNomograms
                 // followed by (h/D, Y).
                 switch (f[0])
                 {
-                    case "F32": t.F32.Add((cr(f[1]), cr(f[2]))); break;
-                    case "A": t.A.Add((cr(f[1]), cr(f[2]))); break;
-                    case "S32": t.S32.Add((cr(f[1]), cr(f[2]))); break;
-                    case "S33": t.S33.Add((cr(f[1]), cr(f[2]))); break;
+                    case "F32": t.F32.Add((Parse(f[1]), Parse(f[2]))); break;
+                    case "A": t.A.Add((Parse(f[1]), Parse(f[2]))); break;
+                    case "S32": t.S32.Add((Parse(f[1]), Parse(f[2]))); break;
+                    case "S33": t.S33.Add((Parse(f[1]), Parse(f[2]))); break;
                     case "C33":
                     case "C32":
                         var tgt = f[0] == "C33" ? t.C33 : t.C32;
-                        var key = cr(f[1]);
+                        var key = Parse(f[1]);
                         if (!tgt.TryGetValue(key, out var lst)) tgt[key] = lst = [];
-                        lst.Add((cr(f[2]), cr(f[3])));
+                        lst.Add((Parse(f[2]), Parse(f[3])));
                         break;
                 }
             }
@@ -209,7 +209,7 @@ public static class OdnNomograms
         return t;
     });
 
-    internal static double cr(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+    internal static double Parse(string s) => double.Parse(s, CultureInfo.InvariantCulture);
 
     private sealed class Tables
     {

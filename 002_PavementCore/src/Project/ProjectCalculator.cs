@@ -179,10 +179,10 @@ namespace Pavement.Core.Project
             double sumNp = traffic.SumNp;
 
             // Нижний слой асфальтобетона в конструкции.
-            int lowestBitIdx = p.Layers.FindLastIndex(l =>
+            int lowestAsphaltIndex = p.Layers.FindLastIndex(l =>
                 l.Source == LayerSource.Asphalt || l.Source == LayerSource.Custom && l.Kind == LayerKind.Asphalt);
-            // Layers run from the surface down. lowestBitIdx is -1 when there is no asphalt, and
-            // then no layer is flagged as lowest. Custom layers of asphalt kind also count.
+            // Layers run from the surface down. lowestAsphaltIndex is -1 when there is no asphalt,
+            // and then no layer is flagged as lowest. Custom layers of asphalt kind also count.
             for (int i = 0; i < p.Layers.Count; i++)
             {
                 var pl = p.Layers[i];
@@ -192,7 +192,7 @@ namespace Pavement.Core.Project
                 // The bottom layer gets null here, and BuildLayer then treats asphalt above it as
                 // not resting on a bound base.
                 var pBelow = i + 1 < p.Layers.Count ? p.Layers[i + 1] : null;
-                input.Layers.Add(BuildLayer(pl, i, lowestAsphalt: i == lowestBitIdx, pBelow,
+                input.Layers.Add(BuildLayer(pl, i, lowestAsphalt: i == lowestAsphaltIndex, pBelow,
                     p.Zone, sumNp, notes, p.Standard));
             }
 
@@ -205,7 +205,7 @@ namespace Pavement.Core.Project
                 // skipped.
                 if (l.Kind != LayerKind.Granular || p.Layers[i].Kd.HasValue) continue;
                 // Index 0 is the top, so i - 1 is the layer directly above this sand.
-                bool hasBitUnder = i > 0 && IsBound(input.Layers[i - 1].Kind);
+                bool boundLayerAbove = i > 0 && IsBound(input.Layers[i - 1].Kind);
                 var soil = p.Layers[i].Source == LayerSource.Granular
                     ? SoilCatalog.FindGranular(p.Layers[i].CatalogId) : null;
                 // Sand not taken from the catalogue counts as fine, and sand-gravel mix (IsPgs)
@@ -213,8 +213,8 @@ namespace Pavement.Core.Project
                 // without one Kd is 1.
                 var size = soil == null ? SandSize.Fine : soil.IsPgs ? SandSize.Coarse : soil.Size;
                 l.Kd = odn
-                    ? (hasBitUnder ? size switch { SandSize.Coarse => 4.5, SandSize.Medium => 4, _ => 3 } : 1)
-                    : SoilCatalog.Kd(false, false, false, hasBitUnder, size);
+                    ? (boundLayerAbove ? size switch { SandSize.Coarse => 4.5, SandSize.Medium => 4, _ => 3 } : 1)
+                    : SoilCatalog.Kd(false, false, false, boundLayerAbove, size);
             }
 
             // The subgrade is built last because it reads the finished layers: the bottom layer,
@@ -428,11 +428,11 @@ namespace Pavement.Core.Project
                 {
                     bool odn = p.Standard == Standard.Odn218046;
                     // Kn is taken in order from the project, then the first ODN reliability level,
-                    // then Item3 of the norms. An empty ODN list or a missing norms entry ends in
+                    // then the Kn of the norms. An empty ODN list or a missing norms entry ends in
                     // the error.
                     double kn = p.Kn ?? (odn
                         ? OdnNorms.ReliabilityLevels(p.Type, p.Category).Cast<double?>().FirstOrDefault()
-                        : Norms.Strength(p.Type, p.Category)?.Item3) ??
+                        : Norms.Strength(p.Type, p.Category)?.Kn) ??
                         throw new ArgumentException("Для этого сочетания типа одежды и категории дороги задайте коэффициент надёжности Кн.");
                     // NonHeavingThickness is the whole construction in metres: layers of 18, 30
                     // and 40 cm give 0.88.
@@ -474,9 +474,9 @@ namespace Pavement.Core.Project
             }
             // This is the bottom layer of the construction. BuildInput guarantees that at least
             // one layer exists.
-            var work = input.Layers[input.Layers.Count - 1];
+            var bottom = input.Layers[input.Layers.Count - 1];
             // Есть ли в конструкции песчаный слой.
-            bool hasGranularUnder = input.Layers.Any(l =>
+            bool sandLayerAbove = input.Layers.Any(l =>
                 l.Kind == LayerKind.Granular);
             // The ! holds because the non-cohesive branch has already thrown on an empty
             // GranularId.
@@ -486,9 +486,9 @@ namespace Pavement.Core.Project
             // a bottom layer that is not bound. Only a sandy subgrade under a bound bottom layer
             // gets 4.5, 4 or 3 by size.
             s.Kd = p.Standard == Standard.Odn218046
-                ? (cohesive || hasGranularUnder || !IsBound(work.Kind) ? 1
+                ? (cohesive || sandLayerAbove || !IsBound(bottom.Kind) ? 1
                     : sizeUp switch { SandSize.Coarse => 4.5, SandSize.Medium => 4, _ => 3 })
-                : SoilCatalog.Kd(true, cohesive, hasGranularUnder, IsBound(work.Kind), sizeUp);
+                : SoilCatalog.Kd(true, cohesive, sandLayerAbove, IsBound(bottom.Kind), sizeUp);
             // Значения, заданные вручную.
             if (sg.E != null) s.E = sg.E.Value;
             if (sg.C != null) s.C = sg.C.Value;

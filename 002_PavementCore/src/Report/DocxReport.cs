@@ -89,20 +89,20 @@ namespace Pavement.Core.Report
                 // A vehicle counts as "known" when the catalog gives its reduction coefficient for
                 // the current standard and load group. The other vehicles are treated as
                 // user-defined.
-                bool anyKnown = p.Vehicles.Any(v => Pavement.Core.Catalog.VehicleCatalog.S(v.TypeId, p.Standard, p.LoadGroup).HasValue);
-                bool anyCustom = p.Vehicles.Any(v => !Pavement.Core.Catalog.VehicleCatalog.S(v.TypeId, p.Standard, p.LoadGroup).HasValue);
+                bool anyKnown = p.Vehicles.Any(v => VehicleCatalog.S(v.TypeId, p.Standard, p.LoadGroup).HasValue);
+                bool anyCustom = p.Vehicles.Any(v => !VehicleCatalog.S(v.TypeId, p.Standard, p.LoadGroup).HasValue);
                 // If vehicles are mixed, the catalog source is cited and the sentence notes that
                 // the remaining ones were set by the designer.
                 if (anyKnown)
                     doc.Paragraph($"Коэффициенты приведения типов транспортных средств" +
                         (odn ? "" : " (категории по ГОСТ 32965)") + " — "
-                        + Pavement.Core.Catalog.VehicleCatalog.Source(p.Standard, p.LoadGroup)
+                        + VehicleCatalog.Source(p.Standard, p.LoadGroup)
                         + (anyCustom ? "; для остальных — заданы проектировщиком." : "."), fontSizePt: 10, firstLineCm: 1.25);
                 else if (anyCustom)
                     doc.Paragraph("Коэффициенты приведения заданы проектировщиком.", fontSizePt: 10, firstLineCm: 1.25);
                 // Vehicles without a remark are skipped, and a remark shared by several vehicles
                 // is printed once.
-                foreach (var note in p.Vehicles.Select(v => Pavement.Core.Catalog.VehicleCatalog.Find(v.TypeId)?.Remark).Where(x => x != null).Distinct())
+                foreach (var note in p.Vehicles.Select(v => VehicleCatalog.Find(v.TypeId)?.Remark).Where(x => x != null).Distinct())
                     doc.Paragraph("Примечание — " + note, fontSizePt: 10, firstLineCm: 1.25);
             }
             doc.Paragraph($"Коэффициент полосности f_{{пол}} = {F(tr.FPol)} ({(p.FPol.HasValue ? "задан" : odn ? "таблица 3.2, первая полоса" : "таблица 2")}, полос — {p.Lanes}"
@@ -508,16 +508,16 @@ namespace Pavement.Core.Report
                 foreach (var s in shears) used.Add(s);
                 rows.Add(new[] { (i + 1).ToString(Ru), l.Name, F(l.H, "0.#"), F(l.E, "0"),
                     st != null ? F(st.EGeneral, "0.#") : "–",
-                    i == 0 && el != null ? Co(el.K, el.KRequired) : "–",
-                    shears.Count > 0 ? string.Join("\n", shears.Select(s => Co(s.K, s.KRequired) + (s.Static ? " (стат.)" : ""))) : "–",
-                    i == bendIndex ? Co(d.Bending!.K, d.Bending.KRequired) : "–" });
+                    i == 0 && el != null ? Kpr(el.K, el.KRequired) : "–",
+                    shears.Count > 0 ? string.Join("\n", shears.Select(s => Kpr(s.K, s.KRequired) + (s.Static ? " (стат.)" : ""))) : "–",
+                    i == bendIndex ? Kpr(d.Bending!.K, d.Bending.KRequired) : "–" });
             }
             var sg = input.Subgrade;
             var sgShears = d.Shear.Where(s => s.IsSubgrade).ToList();
             // At the subgrade the general modulus equals the subgrade's own modulus, so E is
             // printed in both columns.
             rows.Add(new[] { (input.Layers.Count + 1).ToString(Ru), sg.Name + " (рабочий слой)", "–", F(sg.E, "0.#"), F(sg.E, "0.#"), "–",
-                sgShears.Count > 0 ? string.Join("\n", sgShears.Select(s => Co(s.K, s.KRequired) + (s.Static ? " (стат.)" : ""))) : "–", "–" });
+                sgShears.Count > 0 ? string.Join("\n", sgShears.Select(s => Kpr(s.K, s.KRequired) + (s.Static ? " (стат.)" : ""))) : "–", "–" });
             // The total sums the nominal thicknesses H. Calculation thicknesses (CalcH) do not
             // affect it.
             rows.Add(new[] { "", "Общая толщина дорожной одежды", F(input.Layers.Sum(x => x.H), "0.#"), "", "", "", "", "" });
@@ -527,10 +527,10 @@ namespace Pavement.Core.Report
         }
 
         /// <summary>
-        /// The result is printed as calculated over required. For example, Co(1.234, 1.1) gives
+        /// The result is printed as calculated over required. For example, Kpr(1.234, 1.1) gives
         /// "1,23 / 1,10".
         /// </summary>
-        internal static string Co(double k, double req) => F(k, "0.00") + " / " + F(req, "0.00");
+        internal static string Kpr(double k, double req) => F(k, "0.00") + " / " + F(req, "0.00");
 
         /// <summary>Уточнённый расчёт морозоустойчивости (ОДН 218.046-01, п. 4.8–4.13).</summary>
         private static void Refined(DocxWriter w, OdnThermalResult rf)

@@ -64,7 +64,7 @@ namespace Pavement.Acad.UI
                 p.Raise(Name);
                 // Edited fires only for writes through a descriptor, after the field is stored and
                 // the change is raised.
-                p.Edited?.Invoke(p, this.Name);
+                p.Edited?.Invoke(p, Name);
             }
         }
     }
@@ -83,8 +83,8 @@ namespace Pavement.Acad.UI
     /// <summary>Пункт чек-листа с галкой.</summary>
     internal sealed class CheckItem : ObservableObject
     {
-        private readonly System.Action<bool> _changed;
-        public CheckItem(string name, bool isChecked, System.Action<bool> changed) { Name = name; _checked = isChecked; _changed = changed; }
+        private readonly Action<bool> _changed;
+        public CheckItem(string name, bool isChecked, Action<bool> changed) { Name = name; _checked = isChecked; _changed = changed; }
         public string Name { get; }
         private bool _checked;
         public bool IsChecked
@@ -95,14 +95,14 @@ namespace Pavement.Acad.UI
         }
     }
 
-    /// <summary>Грузовое колесо в проекте: характеристики берутся из типа автомобиля, а остальное редактируется.</summary>
+    /// <summary>Транспортное средство в проекте: характеристики берутся из типа автомобиля, а остальное редактируется.</summary>
     internal sealed class VehicleItem : ObservableObject
     {
-        private readonly System.Func<PavementProject> _project;
-        /// <summary>Значение TypeSel для колеса, заданного вручную.</summary>
+        private readonly Func<PavementProject> _project;
+        /// <summary>Значение TypeSel для ТС, заданного вручную.</summary>
         public const string CustomType = "custom";
 
-        public VehicleItem(Vehicle v, System.Func<PavementProject> project)
+        public VehicleItem(Vehicle v, Func<PavementProject> project)
         {
             Vehicle = v; _project = project;
             P = new FieldProxy(v);
@@ -115,7 +115,7 @@ namespace Pavement.Acad.UI
                 {
                     var t = VehicleCatalog.Find(v.TypeId);
                     if (t != null) { v.Name = t.Name; P.Raise(nameof(Vehicle.Name)); }
-                    if (Catalog is { } s) v.S = s;
+                    if (CatalogS is { } s) v.S = s;
                 }
                 Refresh();
             };
@@ -123,7 +123,7 @@ namespace Pavement.Acad.UI
         public Vehicle Vehicle { get; }
         public FieldProxy P { get; }
 
-        /// <summary>Выбранный тип; для колеса, заданного вручную, — CustomType.</summary>
+        /// <summary>Выбранный тип; для ТС, заданного вручную, — CustomType.</summary>
         public string? TypeSel
         {
             // A null TypeId appears as CustomType.
@@ -132,7 +132,7 @@ namespace Pavement.Acad.UI
             {
                 // A null from the ComboBox is not written. The deferred notification puts the box
                 // back to the current type.
-                if (value == null) { Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => OnPropertyChanged(nameof(TypeSel))), DispatcherPriority.Background); return; }
+                if (value == null) { Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => OnPropertyChanged(nameof(TypeSel))), DispatcherPriority.Background); return; }
                 // Writing through the descriptor raises Edited, so the catalog name and pressure
                 // are applied. CustomType is stored as null.
                 P.GetProperties()[nameof(Vehicle.TypeId)]!.SetValue(P, value == CustomType ? null : value);
@@ -140,11 +140,11 @@ namespace Pavement.Acad.UI
         }
 
         /// <summary>Каталоговое давление для текущих Стандарта и Группы нагрузки; для иных пар типа нет.</summary>
-        private double? Catalog => VehicleCatalog.S(Vehicle.TypeId, _project().Standard, _project().LoadGroup);
+        private double? CatalogS => VehicleCatalog.S(Vehicle.TypeId, _project().Standard, _project().LoadGroup);
         /// <summary>
         /// A foreign type is never custom, even though it has no catalog pressure.
         /// </summary>
-        public bool IsCustom => Vehicle.TypeId == null || (Catalog is null && !IsForeign);
+        public bool IsCustom => Vehicle.TypeId == null || (CatalogS is null && !IsForeign);
 
         /// <summary>TypeId задан, но такого типа нет или его норма не совпадает с текущим проектом.</summary>
         public bool IsForeign => Vehicle.TypeId is not null && VehicleCatalog.Find(Vehicle.TypeId)?.Standard != _project().Standard;
@@ -152,28 +152,28 @@ namespace Pavement.Acad.UI
         public double? S
         {
             // The catalog pressure takes precedence over the stored S.
-            get => Catalog ?? Vehicle.S;
+            get => CatalogS ?? Vehicle.S;
             // Only custom rows accept an edit, and a null value is ignored.
             set { if (IsCustom && value is { } v) P.GetProperties()[nameof(Vehicle.S)]!.SetValue(P, v); }
         }
         /// <summary>Подсказка к ячейке S: источник давления.</summary>
-        public string? SHint => Catalog is null ? "задан вручную" : VehicleCatalog.Source(_project().Standard, _project().LoadGroup);
+        public string? SHint => CatalogS is null ? "задан вручную" : VehicleCatalog.Source(_project().Standard, _project().LoadGroup);
 
         /// <summary>Перечитать вычисляемые свойства строки.</summary>
         public void Refresh() { OnPropertyChanged(nameof(S)); OnPropertyChanged(nameof(IsCustom)); OnPropertyChanged(nameof(SHint)); OnPropertyChanged(nameof(TypeSel)); OnPropertyChanged(nameof(IsForeign)); }
     }
 
     /// <summary>Доступ к умолчаниям проекта для ячеек, где пустое значение означает «взять нормативный».</summary>
-    internal sealed class DefaultValues : System.ComponentModel.INotifyPropertyChanged
+    internal sealed class DefaultValues : INotifyPropertyChanged
     {
         private readonly FieldProxy _p;
-        private readonly System.Func<string, double?> _default;
+        private readonly Func<string, double?> _default;
         /// <summary>
         /// Any change on the proxy refreshes every indexer cell.
         /// </summary>
-        public DefaultValues(FieldProxy p, System.Func<string, double?> def) { _p = p; _default = def; _p.PropertyChanged += (_, _) => Refresh(); }
+        public DefaultValues(FieldProxy p, Func<string, double?> def) { _p = p; _default = def; _p.PropertyChanged += (_, _) => Refresh(); }
 
-        public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
+        public event PropertyChangedEventHandler? PropertyChanged;
         public double? this[string key]
         {
             // A stored override wins; null falls back to the normative default.
@@ -192,14 +192,14 @@ namespace Pavement.Acad.UI
         }
         public bool IsOverridden(string key) => Prop(key).GetValue(_p) != null;
         public void Refresh() => PropertyChanged?.Invoke(this, new("Item[]"));   // «Item[]» — вычисляемые ячейки
-        private System.ComponentModel.PropertyDescriptor Prop(string key) => _p.GetProperties()[key]!;
+        private PropertyDescriptor Prop(string key) => _p.GetProperties()[key]!;
     }
 
     /// <summary>Подсказки по ключу; для неизвестного ключа — пустая строка.</summary>
     internal sealed class HintMap
     {
-        private readonly System.Collections.Generic.Dictionary<string, string> _d;
-        public HintMap(System.Collections.Generic.Dictionary<string, string> d) => _d = d;
+        private readonly Dictionary<string, string> _d;
+        public HintMap(Dictionary<string, string> d) => _d = d;
         public string this[string key] => _d.TryGetValue(key, out var t) ? t : "";
     }
 

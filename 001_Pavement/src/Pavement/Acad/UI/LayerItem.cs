@@ -13,16 +13,16 @@ namespace Pavement.Acad.UI
     /// </summary>
     internal sealed class LayerItem : ObservableObject
     {
-        private readonly System.Action _changed;
+        private readonly Action _changed;
         private Layer _built, _catalog;
         private int _index;
-        private readonly System.Func<Standard> _std;
+        private readonly Func<Standard> _std;
 
         /// <summary>
         /// The value defaults read the catalogue through CatalogValue, and _catalog stays null
         /// until SetComputed, so until then only the custom fallbacks, CalcH and λ give defaults.
         /// </summary>
-        public LayerItem(ProjectLayer layer, System.Action changed, System.Func<Standard> std)
+        public LayerItem(ProjectLayer layer, Action changed, Func<Standard> std)
         {
             Layer = layer;
             _changed = changed;
@@ -77,7 +77,6 @@ namespace Pavement.Acad.UI
 
         private double? CatalogValue(string key)
         {
-            var sel = _catalog;
             if (key == "Lambda")
             {
                 if (!IsOdn) return null;
@@ -87,9 +86,9 @@ namespace Pavement.Acad.UI
                 {
                     double l = ProjectCalculator.LayerLambda(probe, "", new List<string>());
                     // A zero or negative λ from the table is treated as no value.
-                    return l > 0 ? l : (double?)null;
+                    return l > 0 ? l : null;
                 }
-                catch (System.ArgumentException) { return null; }   // material has no λ on the table
+                catch (ArgumentException) { return null; }   // material has no λ on the table
             }
             if (key == "CalcH") return Layer.H;   // calculates with the current H, not the catalogue
             if (Layer.Source == LayerSource.Custom)
@@ -100,23 +99,23 @@ namespace Pavement.Acad.UI
                 if (key == "EStatic") return Layer.EShear ?? Layer.E;
                 if (key != "Kd" && key != "K2") return null;   // only Kd and K2 come from the catalogue
             }
-            if (sel == null) return null;
+            if (_catalog == null) return null;
             switch (key)
             {
-                case "E": return sel.E;
-                case "Gamma": return sel.Gamma;
-                case "EShear": return sel.EShearV;
-                case "EBend": return sel.EBendV;
-                case "EStatic": return sel.EStaticV;
-                case "R0": return sel.R0;
-                case "M": return sel.M;
-                case "Alpha": return sel.Alpha;
-                case "C": return sel.C;
-                case "Phi": return sel.Phi;
-                case "CStatic": return sel.CStatic;
-                case "PhiStatic": return sel.PhiStatic;
-                case "Kd": return sel.Kd;
-                case "K2": return sel.K2;
+                case "E": return _catalog.E;
+                case "Gamma": return _catalog.Gamma;
+                case "EShear": return _catalog.EShearV;
+                case "EBend": return _catalog.EBendV;
+                case "EStatic": return _catalog.EStaticV;
+                case "R0": return _catalog.R0;
+                case "M": return _catalog.M;
+                case "Alpha": return _catalog.Alpha;
+                case "C": return _catalog.C;
+                case "Phi": return _catalog.Phi;
+                case "CStatic": return _catalog.CStatic;
+                case "PhiStatic": return _catalog.PhiStatic;
+                case "Kd": return _catalog.Kd;
+                case "K2": return _catalog.K2;
                 default: return null;
             }
         }

@@ -163,7 +163,7 @@ internal sealed class PavementViewModel : ObservableObject
             OnPropertyChanged(nameof(HasSelectedLayer));
             // Списки выбора слоя обновляются после того, как привязки применятся.
             if (value != null)
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(value.RefreshSelections), System.Windows.Threading.DispatcherPriority.Background);
+                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(value.RefreshSelections), DispatcherPriority.Background);
         }
     }
     public bool HasSelectedLayer => _selectedLayer != null;
@@ -239,12 +239,12 @@ internal sealed class PavementViewModel : ObservableObject
             // This is deferred to Background priority so the combo boxes rebuild their item lists
             // before the selected values are raised again. Raised earlier, a value could fail to
             // match the new items.
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+            Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
             {
                 foreach (var f in new[] { nameof(PavementProject.Zone), nameof(PavementProject.Subzone), nameof(PavementProject.LoadGroup), nameof(PavementProject.Kn) })
                     P.Raise(f);
                 foreach (var v in Vehicles) v.Refresh();
-            }), System.Windows.Threading.DispatcherPriority.Background);
+            }), DispatcherPriority.Background);
         }
         // Задано расстояние до УГВ — отмечается наличие грунтовых вод.
         if (name == nameof(PavementProject.GroundwaterDepth) && _project.GroundwaterDepth != null && !_hasGroundwater)
@@ -358,11 +358,11 @@ internal sealed class PavementViewModel : ObservableObject
         new Option(1, "1 — сухие места", "Поверхностный сток обеспечен, грунтовые воды не влияют"),
         new Option(2, "2 — сырые места", "Сток не обеспечен, кратковременный застой поверхностных вод"),
         new Option(3, "3 — мокрые места", "Грунтовые воды или длительный застой поверхностных вод") };
-    public IEnumerable<Option> ReliefOptions => new[] { new Option(Pavement.Core.Catalog.Relief.Plain, "Равнинный"), new Option(Pavement.Core.Catalog.Relief.Foothill, "Предгорный"), new Option(Pavement.Core.Catalog.Relief.Mountain, "Горный") };
+    public IEnumerable<Option> ReliefOptions => new[] { new Option(Relief.Plain, "Равнинный"), new Option(Relief.Foothill, "Предгорный"), new Option(Relief.Mountain, "Горный") };
     public IEnumerable<Option> HeavingOptions => new[] { new Option(HeavingGroup.None, "I — непучинистый"), new Option(HeavingGroup.II, "II — слабопучинистый"), new Option(HeavingGroup.III, "III — пучинистый"), new Option(HeavingGroup.IV, "IV — сильнопучинистый"), new Option(HeavingGroup.V, "V — чрезмернопучинистый") };
     /// <summary>Типы ТС выбранных норм и пункт для задания вручную.</summary>
     public IEnumerable<Option> VehicleTypeOptions => VehicleCatalog.For(_project.Standard).Select(v => new Option(v.Id, v.Name, v.Remark))
-        .Concat(new[] { new Option("custom", "Другое ТС — задать Sm сум вручную") });
+        .Concat(new[] { new Option(VehicleItem.CustomType, "Другое ТС — задать Sm сум вручную") });
     public IEnumerable<Option> ThermalSandOptions => new[] { new Option(ThermalSand.Coarse, "Крупный (λмз 2,03)"), new Option(ThermalSand.Medium, "Средний (λмз 2,175)"), new Option(ThermalSand.Fine, "Мелкий (λмз 2,115)"), new Option(ThermalSand.Silty, "Пылеватый (λмз 2,0)") };
     public string LAllowedHint => IsOdn ? "По таблице 4.3 ОДН: капитальные — 4 см, облегчённые — 6 см, переходные — 10 см"
         : "По ГОСТ Р 59120; при Тсл более 10 лет снижается на 20 % автоматически";

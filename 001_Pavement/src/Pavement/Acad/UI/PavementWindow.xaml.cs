@@ -19,7 +19,7 @@ public partial class PavementWindow : Window
         _ = System.IO.Packaging.PackUriHelper.UriSchemePack;
     }
 
-    internal PavementWindow(PavementViewModel vm) : base()
+    internal PavementWindow(PavementViewModel vm)
     {
         InitializeComponent();
         DataContext = vm;
@@ -55,7 +55,7 @@ public partial class PavementWindow : Window
         if (cb.Tag as string == "synced") { Resync(cb); return; }   // повторная загрузка
         cb.Tag = "synced";
         cb.Unloaded += (s, a) => ItemsSourceDescriptor.RemoveValueChanged(cb, ItemsSource_Changed);
-        ((FrameworkElement)cb).DataContextChanged += (s, a) => Resync(cb);   // другие слои в ItemsControl
+        cb.DataContextChanged += (s, a) => Resync(cb);   // другие слои в ItemsControl
         Resync(cb);
     }
 
@@ -74,7 +74,7 @@ public partial class PavementWindow : Window
         DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ComboBox));
 
     // закрытие отменяется: после подтверждения и сброса окно прячется
-    protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+    protected override void OnClosing(CancelEventArgs e)
     {
         // The close is always cancelled, even when the user declines. The window is only hidden so
         // the same instance can be shown again.

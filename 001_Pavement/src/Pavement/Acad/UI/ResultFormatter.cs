@@ -94,7 +94,7 @@ internal static class ResultFormatter
                   .Row("Допускаемое пучение", F(f.LAllowedEffective, "0.##") + " см")
                   .Row("Пучение для стандартной конструкции lпуч.ср", F(f.LMean, "0.##") + " см")
                   .Row("Требуемая толщина одежды", F(f.HRequired, "0") + " см")
-                  .Row(f.Refined != null ? "Толщина одежды" : "Толщина одежды", F(f.HActual, "0.#") + " см", f.Refined == null ? f.Ok : null, bold: f.Refined == null);
+                  .Row("Толщина одежды", F(f.HActual, "0.#") + " см", f.Refined == null ? f.Ok : null, bold: f.Refined == null);
                 if (f.Refined is { } ft)
                 {
                     // This requires at least one isoline that has at least one bracket. Only the
@@ -104,7 +104,7 @@ internal static class ResultFormatter
                            $"по термическому сопротивлению, изолиния {IsolineName(ft.Isoline)}")
                       .Row("Rод(о) без морозозащитного слоя", F(ft.R0, "0.000") + " м²·К/Вт")
                       .Row("Спуч · Kод · Kувл · δ", $"{F(iso.Spuch, "0.00")} · {F(iso.Kod, "0.00")} · {F(iso.Kuvl, "0.00")} · {F(ft.Delta, "0.00")}")
-                      .Row($"Ср, lдоп/(Спуч·Ср)", $"{F(bracket.Cp, "0.000")} (hпр(доп) {bracket.Interval} см), {F(bracket.X, "0.00")} см")
+                      .Row("Ср, lдоп/(Спуч·Ср)", $"{F(bracket.Cp, "0.000")} (hпр(доп) {bracket.Interval} см), {F(bracket.X, "0.00")} см")
                       .Row("hпр(доп) по номограмме рис. 4.6", F(bracket.Hpr, "0") + " см" +
                            (bracket.Hy is { } hy ? " при Hy = " + F(hy, "0.00") + " м" : " (кривая I)"))
                       .Row("Rпр → Rод(тр)", F(bracket.Rpr, "0.000") + " → " + F(bracket.Rtr, "0.000") + " м²·К/Вт")

@@ -91,7 +91,7 @@ namespace Pavement.Core
 
         internal static CpRow CpSoil(SoilKind s, List<string> notes) => s switch
         {
-            SoilKind.Sand => Track("Таблица 4.10 не содержит строки для непылеватых песков — Ср принят как для песка пылеватого.", notes, CpRow.SiltySand),
+            SoilKind.Sand => WithNote("Таблица 4.10 не содержит строки для непылеватых песков — Ср принят как для песка пылеватого.", notes, CpRow.SiltySand),
             SoilKind.SiltySand => CpRow.SiltySand,
             SoilKind.LightCoarseSandyLoam or SoilKind.LightSandyLoam => CpRow.LightSandyLoam,
             SoilKind.SiltySandyLoam or SoilKind.HeavySiltySandyLoam => CpRow.SiltySandyLoam,
@@ -121,7 +121,7 @@ namespace Pavement.Core
 
         static int Bin(double hpr) => hpr <= 50 ? 0 : hpr <= 100 ? 1 : 2;
         static string BinName(int bin) => bin == 1 ? "51–100" : bin == 0 ? "0–50" : "> 100";
-        static CpRow Track(string note, List<string> notes, CpRow r) { if (notes != null && !notes.Contains(note)) notes.Add(note); return r; }
+        static CpRow WithNote(string note, List<string> notes, CpRow r) { if (notes != null && !notes.Contains(note)) notes.Add(note); return r; }
 
         public static double FrostLayerLambda(ThermalSand s) => s == ThermalSand.Coarse ? 2.03 : s == ThermalSand.Fine ? 2.115 : s == ThermalSand.Silty ? 2.0 : 2.175;
 
